@@ -256,7 +256,7 @@ namespace Averrunes.Engine
                 _shuffler.Shuffle(player.Deck);
                 player.HasTakenMulligan = true;
 
-                State.Emit(GameEventKind.MulliganTaken, player.Index, value: hand);
+                State.Emit(GameEventKind.MulliganTaken, player.Index, amount: hand);
                 GameOps.Draw(State, player, hand);
             }
         }
@@ -266,7 +266,7 @@ namespace Averrunes.Engine
             var player = State.Active;
             player.TurnsTaken++;
             State.RoundCounter++;
-            State.Emit(GameEventKind.TurnStarted, player.Index, value: player.TurnsTaken);
+            State.Emit(GameEventKind.TurnStarted, player.Index, amount: player.TurnsTaken);
 
             yield return PhaseReady();
             yield return PhaseNourish();
@@ -290,7 +290,7 @@ namespace Averrunes.Engine
         private IEnumerator<object> PhaseReady()
         {
             State.Phase = Phase.Ready;
-            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, text: "Ready");
+            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, detail: "Ready");
 
             var player = State.Active;
 
@@ -332,7 +332,7 @@ namespace Averrunes.Engine
         private IEnumerator<object> PhaseNourish()
         {
             State.Phase = Phase.Nourish;
-            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, text: "Nourish");
+            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, detail: "Nourish");
 
             var player = State.Active;
 
@@ -353,7 +353,7 @@ namespace Averrunes.Engine
             var madness = NourishRules.MadnessFor(player);
             if (madness > 0)
             {
-                State.Emit(GameEventKind.MadnessInflicted, player.Index, value: madness);
+                State.Emit(GameEventKind.MadnessInflicted, player.Index, amount: madness);
                 GameOps.LoseLife(State, player, madness);
             }
 
@@ -397,7 +397,7 @@ namespace Averrunes.Engine
         private IEnumerator<object> PhaseDraw()
         {
             State.Phase = Phase.Draw;
-            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, text: "Draw");
+            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, detail: "Draw");
 
             var player = State.Active;
             // An active Vier rune adds one card: 1 normally, 2 with it.
@@ -409,7 +409,7 @@ namespace Averrunes.Engine
         private IEnumerator<object> PhaseMain()
         {
             State.Phase = Phase.Main;
-            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, text: "Main");
+            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, detail: "Main");
 
             yield return _effects.OnMainPhaseBegin(Context(State.ActivePlayerIndex, "phase.main"), State.Active);
 
@@ -492,7 +492,7 @@ namespace Averrunes.Engine
             var spell = (SpellDefinition)card.Definition;
 
             // Die Kosten zahlt der Karteneffekt selbst.
-            State.Emit(GameEventKind.SpellCast, player.Index, card.InstanceId, cardId: spell.Id, text: form.ToString());
+            State.Emit(GameEventKind.SpellCast, player.Index, card.InstanceId, cardId: spell.Id, detail: form.ToString());
 
             // Gezaubert ist nicht geliehen.
             player.BorrowedCardIds.Remove(card.InstanceId);
@@ -544,7 +544,7 @@ namespace Averrunes.Engine
             player.ManaStones.Add(card);
             player.ManaStoneLaidThisTurn = true;
 
-            State.Emit(GameEventKind.ManaStonePlaced, player.Index, value: player.ManaStoneCount);
+            State.Emit(GameEventKind.ManaStonePlaced, player.Index, amount: player.ManaStoneCount);
         }
 
         private void Forge(PlayerState player, Rune rune, IReadOnlyList<int> shardIds)
@@ -568,7 +568,7 @@ namespace Averrunes.Engine
         private IEnumerator<object> PhaseCombat()
         {
             State.Phase = Phase.Combat;
-            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, text: "Combat");
+            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, detail: "Combat");
 
             var attackerPlayer = State.Active;
             var defenderPlayer = State.Inactive;
@@ -595,7 +595,7 @@ namespace Averrunes.Engine
                 attacker.IsAttacking = true;
                 attacker.AttackedThisTurn = true;
             }
-            State.Emit(GameEventKind.AttackersDeclared, attackerPlayer.Index, value: attackers.Count);
+            State.Emit(GameEventKind.AttackersDeclared, attackerPlayer.Index, amount: attackers.Count);
 
             var blockable = attackers.Where(a => CombatRules.CanBeBlocked(State, a)).Select(a => a.InstanceId).ToList();
             var untappedBlockers = CombatRules.EligibleBlockers(State, defenderPlayer).Select(c => c.InstanceId).ToList();
@@ -621,7 +621,7 @@ namespace Averrunes.Engine
                     .ToList();
             }
 
-            State.Emit(GameEventKind.BlockersDeclared, defenderPlayer.Index, value: pairs.Count, text: skipped);
+            State.Emit(GameEventKind.BlockersDeclared, defenderPlayer.Index, amount: pairs.Count, detail: skipped);
 
             CombatResolver.Resolve(State, attackerPlayer, defenderPlayer, attackers, pairs);
 
@@ -633,7 +633,7 @@ namespace Averrunes.Engine
         private IEnumerator<object> PhaseEnd()
         {
             State.Phase = Phase.End;
-            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, text: "End");
+            State.Emit(GameEventKind.PhaseEntered, State.ActivePlayerIndex, detail: "End");
 
             var player = State.Active;
 
@@ -664,7 +664,7 @@ namespace Averrunes.Engine
                     GameOps.Discard(State, player, card, "handLimit");
                 }
 
-                State.Emit(GameEventKind.HandLimitDiscard, player.Index, value: excess);
+                State.Emit(GameEventKind.HandLimitDiscard, player.Index, amount: excess);
             }
 
             Cleanup();

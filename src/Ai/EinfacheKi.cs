@@ -300,7 +300,7 @@ public sealed class EinfacheKi : IKiSpieler
     };
 
     private static GameAction Sortieren(OrderCardsDecision entscheidung) =>
-        new OrderCardsAction(entscheidung.PlayerIndex, entscheidung.CardIds.ToList(), new());
+        new OrderCardsAction(entscheidung.PlayerIndex, entscheidung.CardIds.ToList(), new List<int>());
 
     private static int Kosten(DeckCardDefinition karte) => karte switch
     {

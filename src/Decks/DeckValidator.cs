@@ -5,19 +5,6 @@ using Averrunes.Cards;
 
 namespace Averrunes.Engine.Decks
 {
-    /// <summary>A single legality problem found in a deck.</summary>
-    public enum DeckErrorCode
-    {
-        UnknownRuneMaster,
-        UnknownCard,
-        /// <summary>Not <c>Neutral</c> and not one of the master's two runes.</summary>
-        RuneNotAllowed,
-        TooManyCopies,
-        /// <summary>Cards that are not deck cards may not be in a deck.</summary>
-        NotADeckCard,
-        WrongCardCount
-    }
-
     public sealed class DeckError
     {
         public DeckError(DeckErrorCode code, string message, string cardId = null)

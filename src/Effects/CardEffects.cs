@@ -199,7 +199,7 @@ public sealed class CardEffects : ICardEffects
         shard.ControllerIndex = ctx.ControllerIndex;
         ctx.Controller.ShardRow.Add(shard);
         // The event is attributed to the thief's seat.
-        ctx.State.Emit(GameEventKind.ShardStolen, ctx.ControllerIndex, shard.InstanceId, 0, shard.CardId, source: "die-stille-hand");
+        ctx.State.Emit(GameEventKind.ShardStolen, ctx.ControllerIndex, shard.InstanceId, 0, shard.CardId, detail: "die-stille-hand");
         // Losing or gaining a shard can change stats on both sides.
         GameOps.CheckDeaths(ctx.State);
     }

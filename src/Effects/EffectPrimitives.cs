@@ -20,6 +20,10 @@ public static class EffectPrimitives
     public static void Buff(EffectContext ctx, CreatureInstance creature, int attack, int health, Lifetime lifetime)
         => GameOps.AddModifier(ctx.State, creature, CreatureModifier.Stats(ctx.SourceCardId, attack, health, lifetime));
 
+    /// <summary>Adds an attack modifier only; health stays unchanged.</summary>
+    public static void Buff(EffectContext ctx, CreatureInstance creature, int attack, Lifetime lifetime)
+        => Buff(ctx, creature, attack, 0, lifetime);
+
     /// <summary>Grants keyword abilities to a creature.</summary>
     public static void GrantKeyword(EffectContext ctx, CreatureInstance creature, Keywords keywords, Lifetime lifetime)
         => GameOps.AddModifier(ctx.State, creature, CreatureModifier.Keyword(ctx.SourceCardId, keywords, lifetime));
@@ -69,11 +73,11 @@ public static class EffectPrimitives
     // ----------------------------------------------------------------
 
     /// <summary>The controller draws cards.</summary>
-    public static void Draw(EffectContext ctx, PlayerState player, int count) => GameOps.Draw(ctx.State, player, count, ctx.SourceCardId);
+    public static void Draw(EffectContext ctx, PlayerState player, int count = 1) => GameOps.Draw(ctx.State, player, count, ctx.SourceCardId);
 
-    /// <summary>The owner gains Leben, verstaerkbar.</summary>
-    public static void Heal(EffectContext ctx, PlayerState player, int amount, bool verstaerkbar = true)
-        => GameOps.Heal(ctx.State, player, amount, ctx.SourceCardId, verstaerkbar);
+    /// <summary>The owner gains Leben, verstaerkbar; with <paramref name="allowOverheal"/> above the usual limit of 20.</summary>
+    public static void Heal(EffectContext ctx, PlayerState player, int amount, bool verstaerkbar = true, bool allowOverheal = false)
+        => GameOps.Heal(ctx.State, player, amount, ctx.SourceCardId, verstaerkbar, allowOverheal);
 
     /// <summary>The owner discards <paramref name="count"/> cards of their own choosing (fewer, if they have fewer).</summary>
     public static IEnumerator<object> Discard(EffectContext ctx, PlayerState player, int count)

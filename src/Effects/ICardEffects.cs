@@ -4,7 +4,14 @@ using Averrunes.Engine.State;
 
 namespace Averrunes.Engine.Effects;
 
+// ICardEffects abstrahiert die Effektschicht. Der Kern ruft Effekte, kennt sie aber nicht.
+// Effekte sind IEnumerator<object>, die Entscheidungen an die Spielschleife uebergeben.
+
 /// <summary>Hooks into the engine's phase loops.</summary>
+/// <remarks>
+/// Every hook yields objects to the game loop, which suspends at each yielded decision and
+/// resumes once it is answered.
+/// </remarks>
 public interface ICardEffects
 {
     /// <summary>", wenn diese Kreatur ins Spiel kommt".</summary>
@@ -17,6 +24,7 @@ public interface ICardEffects
     IEnumerator<object> CastSpell(EffectContext context, CardInstance card, SpellDefinition spell, InvocationForm form);
 
     /// <summary>The least Mana a Bannform could cost this caster right now, so an unplayable Bannform can be greyed out.</summary>
+    // Untergrenze des Zauberpreises, die der Aktionsvalidierer vor dem Wirken prueft.
     int MinimumSpellCost(GameState state, PlayerState caster, SpellDefinition spell, InvocationForm form);
 
     /// <summary>At the start of the player's main phase.</summary>
@@ -26,9 +34,11 @@ public interface ICardEffects
     IEnumerator<object> OnEndPhaseBegin(EffectContext context, PlayerState player);
 
     /// <summary>After the player's Nahrung was received.</summary>
+    // AfterNourish laeuft, nachdem der Spieler seine Runen genaehrt hat.
     IEnumerator<object> AfterNourish(EffectContext context, PlayerState player);
 
     /// <summary>After a spell's price was paid and it resolved.</summary>
+    // AfterSpellResolved folgt auf jeden aufgeloesten Zauber.
     IEnumerator<object> AfterSpellResolved(EffectContext context, PlayerState caster, SpellDefinition spell, InvocationForm form);
 }
 

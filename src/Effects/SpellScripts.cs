@@ -75,7 +75,7 @@ namespace Averrunes.Engine.Effects
         private static IEnumerator<object> PayOnly(SpellCast cast)
         {
             yield return cast.Pay();
-            cast.State.Emit(GameEventKind.TriggerFizzled, cast.Caster.Index, sourceId2: cast.Spell.Id, text: MissingScriptMarker);
+            cast.State.Emit(GameEventKind.TriggerFizzled, cast.Caster.Index, cardId: cast.Spell.Id, detail: MissingScriptMarker);
         }
 
         private static IEnumerator<object> WarCry(SpellCast cast)
@@ -595,7 +595,7 @@ namespace Averrunes.Engine.Effects
                     // Sovereign makes nourishing the chosen enemy rune cost 2 more. This stacks if
                     // the spell is cast again.
                     rune.ExtraNourishCost += 2;
-                    ctx.State.Emit(GameEventKind.ShardSilenced, ctx.Enemy.Index, sourceId2: cast.Spell.Id, text: rune.Definition.Id);
+                    ctx.State.Emit(GameEventKind.ShardSilenced, ctx.Enemy.Index, cardId: cast.Spell.Id, detail: rune.Definition.Id);
                 }
                 yield break;
             }
@@ -617,7 +617,7 @@ namespace Averrunes.Engine.Effects
             if (cast.Form == InvocationForm.Celestial)
             {
                 target.SilencedUntil = ctx.UntilMyNextTurn;
-                ctx.State.Emit(GameEventKind.ShardSilenced, target.ControllerIndex, sourceId: target.InstanceId, sourceId2: cast.Spell.Id);
+                ctx.State.Emit(GameEventKind.ShardSilenced, target.ControllerIndex, instanceId: target.InstanceId, cardId: cast.Spell.Id);
                 // Deaths are checked after silencing, since the loss of the shard's effect can
                 // drop other creatures to zero health.
                 GameOps.CheckDeaths(ctx.State);
@@ -643,7 +643,7 @@ namespace Averrunes.Engine.Effects
             {
                 // Only Sovereign reports the enemy hand as revealed, with the card count taken
                 // before the discard.
-                cast.State.Emit(GameEventKind.DeckLookedAt, cast.Enemy.Index, count: cast.Enemy.Hand.Count, sourceId2: cast.Spell.Id, text: "handRevealed");
+                cast.State.Emit(GameEventKind.DeckLookedAt, cast.Enemy.Index, amount: cast.Enemy.Hand.Count, cardId: cast.Spell.Id, detail: "handRevealed");
             }
             yield return EffectPrimitives.Discard(cast.Context, cast.Enemy, count);
         }

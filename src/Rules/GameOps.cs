@@ -16,10 +16,10 @@ public static class GameOps
     /// A positive amount that gains nothing, because life is already at the cap, also skips the
     /// bonus point.
     /// </summary>
-    public static int Heal(GameState state, PlayerState player, int amount, string? sourceCardId = null, bool verstaerkbar = true)
+    public static int Heal(GameState state, PlayerState player, int amount, string? sourceCardId = null, bool verstaerkbar = true, bool allowOverheal = false)
     {
         if (amount <= 0) return 0;
-        int gained = ApplyHealing(state, player, amount, sourceCardId);
+        int gained = ApplyHealing(state, player, amount, sourceCardId, allowOverheal);
         if (gained == 0) return 0;
         if (verstaerkbar && player.RuneMaster.Id == "die-heilerin-von-gruntal")
         {
@@ -31,11 +31,12 @@ public static class GameOps
         return gained;
     }
 
-    private static int ApplyHealing(GameState state, PlayerState player, int amount, string? sourceCardId)
+    private static int ApplyHealing(GameState state, PlayerState player, int amount, string? sourceCardId, bool allowOverheal = false)
     {
         int before = player.Life;
-        // Life is capped at 20, so healing 5 at 18 gains only 2.
-        player.Life = Math.Min(20, player.Life + amount);
+        // Life is capped at 20, so healing 5 at 18 gains only 2; an overheal passes the cap, and
+        // the cap never lowers life that an overheal raised above it.
+        player.Life = allowOverheal ? player.Life + amount : Math.Max(before, Math.Min(20, player.Life + amount));
         int gained = player.Life - before;
         if (gained > 0) state.Emit(GameEventKind.LifeGained, player.Index, 0, gained, sourceCardId);
         return gained;
