@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using System.Text.Json;
 
 namespace Averrunes.Cards;
 
@@ -16,6 +17,35 @@ public sealed class CardDatabase
         {
             _cards.Add(card.Id, card);
         }
+    }
+
+    /// <summary>Reads the card data shipped inside this library (Cards/cards.json).</summary>
+    public static CardDatabase LoadShipped()
+    {
+        using var stream = typeof(CardDatabase).Assembly.GetManifestResourceStream("Averrunes.Cards.cards.json")
+            ?? throw new CardDatabaseException("Die Kartendaten fehlen in der Bibliothek.");
+        using var json = JsonDocument.Parse(stream);
+        var cards = new List<CardDefinition>();
+        foreach (var card in json.RootElement.EnumerateArray())
+        {
+            string Text(string name) => card.GetProperty(name).GetString()!;
+            int Number(string name) => card.GetProperty(name).GetInt32();
+            Rune RuneOf(string name) => Enum.Parse<Rune>(Text(name));
+            var (id, name) = (Text("id"), Text("name"));
+            cards.Add(Enum.Parse<CardKind>(Text("kind")) switch
+            {
+                CardKind.RuneMaster => new RuneMasterDefinition(id, name, RuneOf("firstRune"), RuneOf("secondRune")),
+                CardKind.HighRune => new HighRuneDefinition(id, name, RuneOf("rune")),
+                CardKind.Creature => new CreatureDefinition(id, name, RuneOf("rune"), Number("maxCopies"), Number("manaCost"),
+                    Number("attack"), Number("health"), Enum.Parse<Race>(Text("race"))),
+                CardKind.Shard => new ShardDefinition(id, name, RuneOf("rune"), Number("maxCopies"), Number("manaCost")),
+                CardKind.Spell => new SpellDefinition(id, name, RuneOf("rune"), Number("maxCopies"),
+                    new SpellFormDefinition(Number("gu")), new SpellFormDefinition(Number("ardai")), new SpellFormDefinition(Number("vae"))),
+                var kind => throw new CardDatabaseException($"Karte '{id}' hat die unbekannte Art {kind}."),
+            });
+        }
+
+        return new CardDatabase(cards);
     }
 
     public CardDefinition Get(string id) =>
