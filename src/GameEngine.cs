@@ -467,7 +467,9 @@ namespace Averrunes.Engine
             player.Hand.Remove(card);
             player.BorrowedCardIds.Remove(card.InstanceId);
 
-            var creature = new CreatureInstance(card, definition);
+            // A borrowed card becomes the card of the player who plays it, so every rule finds the
+            // creature in its owner's row.
+            var creature = new CreatureInstance(card.OwnerIndex == player.Index ? card : new CardInstance(card.InstanceId, player.Index, card.Definition), definition);
 
             // A creature that does not enter ready comes in tapped and with summoning sickness.
             // TappedBySummoning records why it is tapped.
@@ -494,10 +496,10 @@ namespace Averrunes.Engine
             // Die Kosten zahlt der Karteneffekt selbst.
             State.Emit(GameEventKind.SpellCast, player.Index, card.InstanceId, cardId: spell.Id, detail: form.ToString());
 
+            yield return _effects.CastSpell(Context(player.Index, spell.Id), card, spell, form);
+
             // Gezaubert ist nicht geliehen.
             player.BorrowedCardIds.Remove(card.InstanceId);
-
-            yield return _effects.CastSpell(Context(player.Index, spell.Id), card, spell, form);
             yield return _effects.AfterSpellResolved(Context(player.Index, spell.Id), player, spell, form);
         }
 
