@@ -272,7 +272,7 @@ namespace Averrunes.Engine
             yield return PhaseNourish();
             // The starting player skips the draw phase only on their very first turn, because
             // TurnsTaken is counted per player.
-            if (player.TurnsTaken > 1)
+            if (player.TurnsTaken > 1 || player.Index != _startingPlayerIndex)
                 yield return PhaseDraw();
             yield return PhaseMain();
             yield return PhaseCombat();
