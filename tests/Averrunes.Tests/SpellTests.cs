@@ -73,7 +73,6 @@ public class SpellTests
     public void OpponentSurchargeFollowsTheTargetAndTheHexerinRune()
     {
         var engine = Board(CardIds.SpellBladeStorm);
-        var sheep = engine.State.Player(1).CreatureRow.Single();
         var chicken = engine.State.Player(0).CreatureRow.Single();
         Spiel.AddRune(engine.State.Player(1), Rune.Hexerin);
         engine.State.Player(0).AvailableMana = 2;
@@ -87,7 +86,7 @@ public class SpellTests
         Assert.Equal(0, engine.State.Player(0).AvailableMana);
 
         var second = Board(CardIds.SpellBladeStorm);
-        sheep = second.State.Player(1).CreatureRow.Single();
+        var sheep = second.State.Player(1).CreatureRow.Single();
         Spiel.AddRune(second.State.Player(1), Rune.Hexerin);
         second.State.Player(0).AvailableMana = 5;
         Spiel.Cast(second, CardIds.SpellBladeStorm, InvocationForm.Ardai);
