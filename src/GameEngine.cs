@@ -270,8 +270,8 @@ namespace Averrunes.Engine
 
             yield return PhaseReady();
             yield return PhaseNourish();
-            // The starting player skips the draw phase only on their very first turn, because
-            // TurnsTaken is counted per player.
+            // Only the starting player's very first turn has no draw phase; TurnsTaken is counted
+            // per player, so the other player draws on its first turn.
             if (player.TurnsTaken > 1 || player.Index != _startingPlayerIndex)
                 yield return PhaseDraw();
             yield return PhaseMain();

@@ -15,8 +15,6 @@ public abstract class CardDefinition
     public string Name { get; }
 
     public CardKind Kind { get; }
-
-    public override string ToString() => Name;
 }
 
 /// <summary>A card that may go into a deck: creatures, shards and spells.</summary>

@@ -59,6 +59,7 @@ public class SpellTests
                 var log = engine.State.Events.Skip(events).ToList();
                 var price = SpellRules.PriceOf(spellId, form);
                 Assert.True(log.Any(e => e.Kind == GameEventKind.SpellCast && e.CardId == spellId), name);
+                Assert.DoesNotContain(log, e => e.Detail == SpellScripts.MissingScriptMarker);
                 Assert.Equal(spell[form].ManaCost, log.Single(e => e.Kind == GameEventKind.ManaSpent).Amount);
                 Assert.Equal(price.LifeLoss, log.Where(e => e.Kind == GameEventKind.LifeLost && e.CardId == spellId).Sum(e => e.Amount));
                 Assert.True(log.Count(e => e.Kind == GameEventKind.CardDiscarded && e.PlayerIndex == 0 && e.Detail == spellId) >= price.Discard, name);
