@@ -54,7 +54,12 @@ public sealed class CardDatabase
     public T Get<T>(string id) where T : CardDefinition =>
         Get(id) as T ?? throw new CardDatabaseException($"'{id}' ist keine {typeof(T).Name}.");
 
-    public bool TryGet(string id, [MaybeNullWhen(false)] out CardDefinition card) => _cards.TryGetValue(id, out card);
+    /// <summary>Finds no card for a null id, so a deck holding one reports it as an unknown card.</summary>
+    public bool TryGet(string? id, [MaybeNullWhen(false)] out CardDefinition card)
+    {
+        card = null;
+        return id is not null && _cards.TryGetValue(id, out card);
+    }
 
     public HighRuneDefinition HighRuneOf(Rune rune) =>
         _cards.Values.OfType<HighRuneDefinition>().FirstOrDefault(h => h.Rune == rune)

@@ -89,7 +89,7 @@ public sealed class SpellCast
     /// the cast as affecting the opponent.</summary>
     public ChooseDecision? ChooseEnemy(int minimum, int maximum, string promptKey = "prompt.chooseEnemyCreature")
     {
-        if (!SpellRules.CanAffordAgainstOpponent(State, Caster, Spell, Form))
+        if (!SpellRules.CanAffordAgainstOpponent(State, Caster, Card, Spell, Form))
         {
             return null;
         }
@@ -109,7 +109,7 @@ public sealed class SpellCast
     public ChooseDecision ChooseAny(int minimum, int maximum, string promptKey = "prompt.chooseCreature")
     {
         // Without Mana for the surcharge, only the caster's own creatures are offered.
-        var candidates = SpellRules.CanAffordAgainstOpponent(State, Caster, Spell, Form)
+        var candidates = SpellRules.CanAffordAgainstOpponent(State, Caster, Card, Spell, Form)
             ? Context.AnyTargetableCreature()
             : Context.OwnCreatures();
         return Context.Choose(promptKey, ChoiceScope.Creatures, candidates, minimum, maximum);

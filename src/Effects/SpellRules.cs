@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Averrunes.Cards;
+using Averrunes.Engine.Rules;
 using Averrunes.Engine.State;
 
 namespace Averrunes.Engine.Effects;
@@ -62,9 +63,10 @@ public static class SpellRules
         return cost;
     }
 
-    /// <summary>Whether the caster has Mana for the Bannform plus the opponent surcharge.</summary>
-    public static bool CanAffordAgainstOpponent(GameState state, PlayerState caster, SpellDefinition spell, InvocationForm form)
-        => caster.AvailableMana >= spell[form].ManaCost + WillSurcharge(state, caster);
+    /// <summary>Whether the caster has Mana for the Bannform plus the opponent surcharge and, for a borrowed card, the borrow
+    /// surcharge.</summary>
+    public static bool CanAffordAgainstOpponent(GameState state, PlayerState caster, CardInstance card, SpellDefinition spell, InvocationForm form)
+        => caster.AvailableMana >= spell[form].ManaCost + WillSurcharge(state, caster) + MainPhaseRules.BorrowSurcharge(caster, card);
 
     /// <summary>
     /// Keys are card ids; each value is (life loss, discard).

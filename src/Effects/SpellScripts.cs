@@ -485,7 +485,7 @@ namespace Averrunes.Engine.Effects
         /// </summary>
         private static IReadOnlyList<int> AllTargetable(SpellCast cast)
         {
-            bool canAfford = SpellRules.CanAffordAgainstOpponent(cast.State, cast.Caster, cast.Spell, cast.Form);
+            bool canAfford = SpellRules.CanAffordAgainstOpponent(cast.State, cast.Caster, cast.Card, cast.Spell, cast.Form);
             return canAfford ? cast.Context.AnyTargetableCreature() : cast.Context.OwnCreatures();
         }
 
@@ -674,7 +674,10 @@ namespace Averrunes.Engine.Effects
             EffectContext ctx = cast.Context;
             if (cast.Form == InvocationForm.Sovereign)
             {
-                var enemies = ctx.Enemy.CreatureRow.ToList();
+                // Without Mana for the surcharge, no enemy is affected and the plain price is paid.
+                var enemies = SpellRules.CanAffordAgainstOpponent(cast.State, cast.Caster, cast.Card, cast.Spell, cast.Form)
+                    ? ctx.Enemy.CreatureRow.ToList()
+                    : new List<CreatureInstance>();
                 // AffectsOpponent is set only when enemy creatures exist, and before Pay, since
                 // the cost may depend on it.
                 if (enemies.Count > 0)

@@ -14,7 +14,7 @@ public class BorrowTests
     {
         var engine = Spiel.Begin(
             Spiel.Deck(CardIds.MasterRascal, CardIds.MindBreaker),
-            Spiel.Deck(CardIds.MasterCaptainOfTheBorderlands, CardIds.ForestFox, CardIds.SpellBladeStorm));
+            Spiel.Deck(CardIds.MasterCaptainOfTheBorderlands, CardIds.ForestFox, CardIds.SpellBladeStorm, CardIds.PluckedChicken));
         var rascal = engine.State.Player(0);
         var captain = engine.State.Player(1);
 
@@ -38,16 +38,20 @@ public class BorrowTests
         Assert.Equal(19, captain.Life);
 
         // Player 1's Klingensturm kills it: it leaves the borrower's row for the borrower's graveyard.
-        captain.AvailableMana = 2;
+        captain.AvailableMana = 3;
+        Spiel.Play(engine, CardIds.PluckedChicken);
         Spiel.Cast(engine, CardIds.SpellBladeStorm, InvocationForm.Gu);
         Spiel.Choose(engine, fox.InstanceId);
         Assert.DoesNotContain(rascal.CreatureRow, c => c.InstanceId == fox.InstanceId);
         Assert.Contains(rascal.Graveyard, c => c.InstanceId == fox.InstanceId);
 
-        // Next turn the spell is borrowed; casting it costs its Gu price plus one.
+        // Next turn the spell is borrowed; casting it costs its Gu price plus one. With Hexerin's
+        // surcharge on top, 3 Mana do not reach the enemy chicken.
         Spiel.NextMain(engine);
         rascal.AvailableMana = 3;
+        Spiel.AddRune(captain, Rune.Hexerin);
         Spiel.Cast(engine, CardIds.SpellBladeStorm, InvocationForm.Gu);
+        Assert.Equal(new[] { breaker.InstanceId }, ((ChooseDecision)engine.Pending!).Options);
         Spiel.Choose(engine, breaker.InstanceId);
         Assert.Equal(3, Spiel.Events(engine, GameEventKind.ManaSpent).Last().Amount);
         Assert.Equal(0, rascal.AvailableMana);

@@ -67,7 +67,8 @@ public class DeckValidatorTests
             new[] { DeckErrorCode.WrongCardCount, DeckErrorCode.UnknownCard, DeckErrorCode.NotADeckCard, DeckErrorCode.RuneNotAllowed, DeckErrorCode.TooManyCopies },
             Codes(known));
 
-        // A known card that is not a rune master is an unknown master too.
+        // A null id is one unknown card; a known card that is not a rune master is an unknown master.
+        Assert.Equal(new[] { DeckErrorCode.UnknownCard }, Codes(Swap(CardIds.MasterDruid, 0, null!)));
         Assert.Equal(new[] { DeckErrorCode.UnknownRuneMaster },
             Codes(new DeckList("x", CardIds.KingLeoric, Spiel.Deck(CardIds.MasterDruid).CardIds)));
     }

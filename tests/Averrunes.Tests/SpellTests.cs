@@ -100,6 +100,14 @@ public class SpellTests
         Spiel.AddRune(zwang.State.Player(1), Rune.Hexerin);
         zwang.State.Player(0).AvailableMana = 2;
         Spiel.Refused(zwang, new CastSpellAction(0, Spiel.InHand(zwang, 0, CardIds.SpellCompulsion).InstanceId, InvocationForm.Gu), "error.notEnoughMana");
+
+        // Machtwort Vae with Mana for its plain price only affects no enemy and pays no surcharge.
+        var word = Board(CardIds.SpellWordOfPower);
+        Spiel.AddRune(word.State.Player(1), Rune.Hexerin);
+        word.State.Player(0).AvailableMana = Spiel.Cards.Get<SpellDefinition>(CardIds.SpellWordOfPower).Vae.ManaCost;
+        Spiel.Cast(word, CardIds.SpellWordOfPower, InvocationForm.Sovereign);
+        Assert.Equal(0, word.State.Player(0).AvailableMana);
+        Assert.Empty(word.State.Player(1).CreatureRow.Single().Modifiers);
     }
 
     [Fact]
