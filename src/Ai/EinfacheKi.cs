@@ -202,7 +202,7 @@ public sealed class EinfacheKi : IKiSpieler
                 // An attacker goes in when it survives even the strongest blocker, or when some
                 // blocker would trade with it: each kills the other.
                 return eigene.Health - kreatur.Damage > staerkster
-                    || blocker.Any(b => eigene.Attack >= b.Health && b.Attack >= eigene.Health);
+                    || blocker.Any(b => eigene.Attack >= b.Health && b.Attack >= eigene.Health - kreatur.Damage);
             })
             .Select(kreatur => kreatur.InstanceId)
             .ToList();

@@ -107,7 +107,7 @@ public sealed class CardEffects : ICardEffects
                 break;
             // "When this entity enters the game: Put 1 enemy creature with mana cost less than 2 to its owners hand."
             case "wahrturm-magistra":
-                yield return BounceEnemyCreature(ctx, 2);
+                yield return BounceEnemyCreature(ctx, 1);
                 break;
             // "When this entity enters the game: Put 1 enemy creature to its owners hand and draw a card."
             case "erzgelehrte-des-rates":

@@ -55,6 +55,9 @@ public static class EffectPrimitives
     /// <summary>Getappt: the creature cannot attack or block.</summary>
     public static void Tap(EffectContext ctx, CreatureInstance creature)
     {
+        // A tap by an effect replaces a summoning tap, so a later MakeReady will not untap this
+        // creature.
+        creature.TappedBySummoning = false;
         // Tapping twice is a no-op, so no second CreatureTapped event is emitted.
         if (creature.IsTapped)
         {
@@ -62,9 +65,6 @@ public static class EffectPrimitives
         }
 
         creature.IsTapped = true;
-        // A tap by an effect replaces a summoning tap, so a later MakeReady will not untap this
-        // creature.
-        creature.TappedBySummoning = false;
         ctx.State.Emit(GameEventKind.CreatureTapped, creature.OwnerIndex, creature.InstanceId, 0, ctx.SourceCardId);
     }
 

@@ -27,7 +27,7 @@ public static class StatsCalculator
             switch (shard.CardId)
             {
                 case "splitter-der-starke":
-                    health += 1;
+                    attack += 1;
                     break;
                 case "splitter-des-lebens":
                     health += 2;

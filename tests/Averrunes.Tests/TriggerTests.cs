@@ -89,19 +89,19 @@ public class TriggerTests
     {
         var engine = Field(CardIds.MasterScholarOfTheWatchtower,
             new[] { CardIds.BanMistress, CardIds.WatchtowerMagistra, CardIds.TheSilentHand, CardIds.RunawayGoat, CardIds.ArchScholarOfTheCouncil, CardIds.TheAshen, CardIds.BanMistress },
-            CardIds.MasterDruid, CardIds.ForestFox, CardIds.PackMother, CardIds.ShardOfTheSpring, CardIds.ShardOfLife);
+            CardIds.MasterDruid, CardIds.ForestFox, CardIds.ElvenRanger, CardIds.ShardOfTheSpring, CardIds.ShardOfLife);
         var me = engine.State.Player(0);
         var enemy = engine.State.Player(1);
         var fox = Enemy(engine, CardIds.ForestFox);
-        var mother = Enemy(engine, CardIds.PackMother);
+        var ranger = Enemy(engine, CardIds.ElvenRanger);
         var spring = enemy.ShardRow.Single(s => s.CardId == CardIds.ShardOfTheSpring);
         var life = enemy.ShardRow.Single(s => s.CardId == CardIds.ShardOfLife);
 
         Spiel.Play(engine, CardIds.BanMistress);
-        Spiel.Choose(engine, mother.InstanceId);
-        Assert.Equal(Lifetime.StartOfNextTurnOf(0), mother.Modifiers.Single(m => m.Attack == -2).Lifetime);
+        Spiel.Choose(engine, ranger.InstanceId);
+        Assert.Equal(Lifetime.StartOfNextTurnOf(0), ranger.Modifiers.Single(m => m.Attack == -2).Lifetime);
 
-        // Only creatures of cost 2 or less may be sent back.
+        // Only creatures of cost less than 2 may be sent back.
         Spiel.Play(engine, CardIds.WatchtowerMagistra);
         Assert.Equal(new[] { fox.InstanceId }, ((ChooseDecision)engine.Pending!).Options);
         Spiel.Choose(engine, fox.InstanceId);
@@ -118,7 +118,7 @@ public class TriggerTests
 
         var hand = me.Hand.Count;
         Spiel.Play(engine, CardIds.ArchScholarOfTheCouncil);
-        Spiel.Choose(engine, mother.InstanceId);
+        Spiel.Choose(engine, ranger.InstanceId);
         Assert.Empty(enemy.CreatureRow);
         Assert.Equal(hand, me.Hand.Count);
 
@@ -182,7 +182,7 @@ public class TriggerTests
 
         Spiel.Ok(engine, new PlaceShardAction(0, Shard(CardIds.ShardOfStrength), boar.InstanceId));
         Spiel.Ok(engine, new PlaceShardAction(0, Shard(CardIds.ShardOfWill), boar.InstanceId));
-        Assert.Equal(3, Stats(boar).Health);
+        Assert.Equal((2, 2), (Stats(boar).Attack, Stats(boar).Health));
         Assert.True(StatsCalculator.IsProtectedFromOpponentSpells(engine.State, boar));
 
         // In player 1's turn the warrior's round is over and the oath's -1 lasts; the willens
