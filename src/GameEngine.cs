@@ -237,8 +237,8 @@ namespace Averrunes.Engine
             var other = State.Opponent(_startingPlayerIndex);
 
             // The starting player draws 5 and the other draws 6, which offsets going first.
-            GameOps.Draw(State, active, 5);
-            GameOps.Draw(State, other, 6);
+            GameOps.Draw(State, active, GameConstants.StartingHandFirstPlayer);
+            GameOps.Draw(State, other, GameConstants.StartingHandSecondPlayer);
 
             // The starting player decides on a mulligan first. Each player redraws as many cards
             // as they held, so a 6-card hand shuffles back and draws 6 again.
@@ -338,7 +338,7 @@ namespace Averrunes.Engine
 
             // The mana maximum grows by one per own turn and caps at 10, so it reaches 10 after at
             // most 10 turns.
-            if (player.BaseManaMax < 10)
+            if (player.BaseManaMax < GameConstants.MaxBaseMana)
                 player.BaseManaMax++;
 
             GameOps.RefillMana(State, player);
@@ -645,11 +645,11 @@ namespace Averrunes.Engine
             // count toward the seven.
             GibGeliehenesZurueck(player);
 
-            if (player.Hand.Count > 7)
+            if (player.Hand.Count > GameConstants.HandLimit)
             {
                 // The player must discard exactly the surplus: with 9 cards, min and max are both
                 // 2.
-                var excess = player.Hand.Count - 7;
+                var excess = player.Hand.Count - GameConstants.HandLimit;
                 var decision = new ChooseDecision(
                     player.Index,
                     "prompt.handLimitDiscard",

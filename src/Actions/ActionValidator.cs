@@ -199,7 +199,7 @@ public static partial class ActionValidator
                     return "error.manaStone.alreadyLaidThisTurn";
                 }
 
-                if (player.ManaStoneCount >= 3)
+                if (player.ManaStoneCount >= GameConstants.MaxManaStones)
                 {
                     return "error.manaStone.limitReached";
                 }

@@ -97,10 +97,10 @@ public sealed class EinfacheKi : IKiSpieler
             var drei = spieler.ShardRow
                 .Where(schardken => schardken.Definition.Rune == rune)
                 .OrderBy(schardken => schardken.InstanceId)
-                .Take(3)
+                .Take(GameConstants.ShardsPerForge)
                 .Select(schardken => schardken.InstanceId)
                 .ToList();
-            if (drei.Count == 3)
+            if (drei.Count == GameConstants.ShardsPerForge)
             {
                 // Forging scores 1000, so it always beats every other move. Taking the three
                 // lowest InstanceIds of a rune makes the chosen shards deterministic.

@@ -303,7 +303,7 @@ public sealed class CardEffects : ICardEffects
         var rune = player.FindRune(Rune.Vitality);
         if (rune != null && rune.NourishedThisPhase)
             EffectPrimitives.Heal(new EffectContext(ctx.State, ctx.Shuffler, player.Index, "hohe-rune-der-lebenskraft"),
-                                  player, 1, false);
+                                  player, GameConstants.VitalityRuneHeal, false);
         yield break;
     }
 

@@ -36,7 +36,7 @@ public static class GameOps
         int before = player.Life;
         // Life is capped at 20, so healing 5 at 18 gains only 2; an overheal passes the cap, and
         // the cap never lowers life that an overheal raised above it.
-        player.Life = allowOverheal ? player.Life + amount : Math.Max(before, Math.Min(20, player.Life + amount));
+        player.Life = allowOverheal ? player.Life + amount : Math.Max(before, Math.Min(GameConstants.MaxLife, player.Life + amount));
         int gained = player.Life - before;
         if (gained > 0) state.Emit(GameEventKind.LifeGained, player.Index, 0, gained, sourceCardId);
         return gained;
@@ -190,7 +190,7 @@ public static class GameOps
     public static void RefillMana(GameState state, PlayerState player)
     {
         // Available mana is capped at 13 whatever the maximum is.
-        player.AvailableMana = Math.Min(13, player.TotalManaMax);
+        player.AvailableMana = Math.Min(GameConstants.MaxTotalMana, player.TotalManaMax);
         state.Emit(GameEventKind.ManaRefilled, player.Index, 0, player.AvailableMana);
     }
 

@@ -26,7 +26,7 @@ public static class MainPhaseRules
             return 0;
         }
 
-        return 2;
+        return GameConstants.ForgeManaCost;
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ public static class MainPhaseRules
     /// </summary>
     public static int BorrowSurcharge(PlayerState player, CardInstance card)
     {
-        return player.BorrowedCardIds.Contains(card.InstanceId) ? 1 : 0;
+        return player.BorrowedCardIds.Contains(card.InstanceId) ? GameConstants.BorrowSurcharge : 0;
     }
 
     public static bool EntersReady(PlayerState player, CreatureDefinition creature)
@@ -51,7 +51,7 @@ public static class MainPhaseRules
             if (player.HasActiveRune(rune)) continue;
             int held = player.ShardRow.Count(s => s.Definition.Rune == rune);
             // Three shards of the rune are needed to forge it.
-            if (held < 3) continue;
+            if (held < GameConstants.ShardsPerForge) continue;
             if (player.AvailableMana < ForgeCost(player, rune)) continue;
             runes.Add(rune);
         }
@@ -66,7 +66,7 @@ public static class MainPhaseRules
     public static string? ValidateForge(PlayerState player, Rune rune, IReadOnlyList<int> shardIds)
     {
         if (player.HasActiveRune(rune)) return "error.forge.runeAlreadyActive";
-        if (shardIds.Count != 3) return "error.forge.needThreeShards";
+        if (shardIds.Count != GameConstants.ShardsPerForge) return "error.forge.needThreeShards";
         if (shardIds.Distinct().Count() != shardIds.Count) return "error.forge.duplicateShard";
         foreach (int id in shardIds)
         {

@@ -26,7 +26,7 @@ public static class NourishRules
         return damage < 0 ? 0 : damage;
     }
 
-    public static int NourishCost(HighRuneInstance rune) => 1 + rune.ExtraNourishCost;
+    public static int NourishCost(HighRuneInstance rune) => GameConstants.NourishCostPerRune + rune.ExtraNourishCost;
 
     public static bool CanAfford(PlayerState player, HighRuneInstance rune) => player.AvailableMana >= NourishCost(rune);
 
@@ -37,7 +37,7 @@ public static class NourishRules
     public static bool HasSixthSign(PlayerState player)
     {
         if (player.RuneArea.Count == 0) return false;
-        if (player.RuneArea.Select(r => r.Rune).Distinct().Count() < 3) return false;
+        if (player.RuneArea.Select(r => r.Rune).Distinct().Count() < GameConstants.SixthSignRuneCount) return false;
         return player.RuneArea.All(r => r.NourishedThisPhase);
     }
 }
