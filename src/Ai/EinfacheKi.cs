@@ -11,7 +11,7 @@ namespace Averrunes.Engine.Ai;
 
 /// <summary>
 /// Einfacher kartenagnostischer Bot. In der Hauptphase spielt er den höchstbewerteten
-/// gültigen Zug: Schmieden aus drei Schardken, dann Manastein, Schardke, Kreatur und
+/// gültigen Zug: Schmieden aus drei Splittern, dann Manastein, Splitter, Kreatur und
 /// zuletzt Zauber (Ardai vor Vae vor Gu). Angegriffen wird mit allen, wenn das tödlich
 /// ist; droht ein tödlicher Gegenschlag, bleiben die zähesten Kreaturen zum Blocken daheim.
 /// Mulligan bei weniger als zwei günstigen Handkarten.
@@ -65,8 +65,8 @@ public sealed class EinfacheKi : IKiSpieler
         }
         // This is reached only when no rune can be fed with true. First() throws if UndecidedRunes
         // is empty.
-        var runeOhneGras = entscheidung.UndecidedRunes.OrderBy(rune => (int)rune).First();
-        return new NourishAction(ich, runeOhneGras, false);
+        var runeOhneNahrung = entscheidung.UndecidedRunes.OrderBy(rune => (int)rune).First();
+        return new NourishAction(ich, runeOhneNahrung, false);
     }
 
     private static GameAction Hauptphase(
@@ -95,10 +95,10 @@ public sealed class EinfacheKi : IKiSpieler
         foreach (var rune in MainPhaseRules.ForgeableRunes(spieler))
         {
             var drei = spieler.ShardRow
-                .Where(schardken => schardken.Definition.Rune == rune)
-                .OrderBy(schardken => schardken.InstanceId)
+                .Where(splitter => splitter.Definition.Rune == rune)
+                .OrderBy(splitter => splitter.InstanceId)
                 .Take(GameConstants.ShardsPerForge)
-                .Select(schardken => schardken.InstanceId)
+                .Select(splitter => splitter.InstanceId)
                 .ToList();
             if (drei.Count == GameConstants.ShardsPerForge)
             {
@@ -167,9 +167,9 @@ public sealed class EinfacheKi : IKiSpieler
         }
         // This is true only when the opponent's total attack would kill this player and the
         // opponent has at least one creature.
-        var blockerVorhanden = gegner.CreatureRow.Sum(kreatur => StatsCalculator.Compute(state, kreatur).Attack) >= eigner.Life
+        var gegenschlagToedlich = gegner.CreatureRow.Sum(kreatur => StatsCalculator.Compute(state, kreatur).Attack) >= eigner.Life
             && gegner.CreatureRow.Count > 0;
-        if (blockerVorhanden)
+        if (gegenschlagToedlich)
         {
             // so viele Verteidiger daheim lassen, wie der Gegner Kreaturen hat
             var daheim = bereit
@@ -195,7 +195,7 @@ public sealed class EinfacheKi : IKiSpieler
         }
         // Max is safe here because the empty case has already returned.
         var staerkster = blocker.Max(b => b.Attack);
-        var ungeblockt = bereit
+        var lohnende = bereit
             .Where(kreatur =>
             {
                 var eigene = StatsCalculator.Compute(state, kreatur);
@@ -206,7 +206,7 @@ public sealed class EinfacheKi : IKiSpieler
             })
             .Select(kreatur => kreatur.InstanceId)
             .ToList();
-        return new DeclareAttackersAction(ich, ungeblockt);
+        return new DeclareAttackersAction(ich, lohnende);
     }
 
     private static GameAction Blocken(GameState state, DeclareBlockersDecision entscheidung)
@@ -305,7 +305,7 @@ public sealed class EinfacheKi : IKiSpieler
     private static int Kosten(DeckCardDefinition karte) => karte switch
     {
         CreatureDefinition kreatur => kreatur.ManaCost,
-        ShardDefinition schardke => schardke.ManaCost,
+        ShardDefinition splitter => splitter.ManaCost,
         SpellDefinition zauber => zauber.Gu.ManaCost,
         _ => 99,
     };

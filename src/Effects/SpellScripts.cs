@@ -97,8 +97,8 @@ namespace Averrunes.Engine.Effects
             }
             // Celestial picks exactly one creature for +2. The remaining targeted form may pick
             // zero to three, so with zero chosen the cost is paid and nothing happens.
-            int maxT = cast.Form == InvocationForm.Celestial ? 1 : 3;
-            ChooseDecision targets = cast.ChooseOwn(cast.Form == InvocationForm.Celestial ? 1 : 0, maxT, "prompt.chooseOwnCreature");
+            int maxTargets = cast.Form == InvocationForm.Celestial ? 1 : 3;
+            ChooseDecision targets = cast.ChooseOwn(cast.Form == InvocationForm.Celestial ? 1 : 0, maxTargets, "prompt.chooseOwnCreature");
             // When no choice can be built, the cost is still paid before fizzling. Every targeted
             // script here follows this pay-then-fizzle pattern.
             if (targets == null)
@@ -312,8 +312,8 @@ namespace Averrunes.Engine.Effects
                 }
                 yield break;
             }
-            int maxT = cast.Form == InvocationForm.Celestial ? 1 : 2;
-            ChooseDecision targets = cast.ChooseOwn(cast.Form == InvocationForm.Celestial ? 1 : 0, maxT, "prompt.chooseOwnCreature");
+            int maxTargets = cast.Form == InvocationForm.Celestial ? 1 : 2;
+            ChooseDecision targets = cast.ChooseOwn(cast.Form == InvocationForm.Celestial ? 1 : 0, maxTargets, "prompt.chooseOwnCreature");
             if (targets == null)
             {
                 yield return cast.Pay();
@@ -419,9 +419,9 @@ namespace Averrunes.Engine.Effects
         private static IEnumerator<object> Renewal(SpellCast cast)
         {
             yield return cast.Pay();
-            (int minNumeral, int maxNumeral) = cast.Form == InvocationForm.Celestial ? (1, 1)
+            (int minimum, int maximum) = cast.Form == InvocationForm.Celestial ? (1, 1)
                 : cast.Form == InvocationForm.Absolute ? (0, 2) : (0, 3);
-            yield return EffectPrimitives.ReturnFromGraveyard(cast.Context, c => c.Kind == CardKind.Shard, minNumeral, maxNumeral, "prompt.returnShardFromGraveyard");
+            yield return EffectPrimitives.ReturnFromGraveyard(cast.Context, c => c.Kind == CardKind.Shard, minimum, maximum, "prompt.returnShardFromGraveyard");
         }
 
         private static IEnumerator<object> ForceOfNature(SpellCast cast)
@@ -516,10 +516,10 @@ namespace Averrunes.Engine.Effects
         private static IEnumerator<object> StudiesOfTheMasters(SpellCast cast)
         {
             yield return cast.Pay();
-            (int minNumeral, int maxNumeral) = cast.Form == InvocationForm.Celestial ? (1, 1)
+            (int minimum, int maximum) = cast.Form == InvocationForm.Celestial ? (1, 1)
                 : cast.Form == InvocationForm.Absolute ? (0, 2) : (0, 3);
             // The filter excludes this spell's own id, so it can never return copies of itself.
-            yield return EffectPrimitives.ReturnFromGraveyard(cast.Context, c => c.Kind == CardKind.Spell && c.Id != "studien-der-meister", minNumeral, maxNumeral, "prompt.returnSpellFromGraveyard");
+            yield return EffectPrimitives.ReturnFromGraveyard(cast.Context, c => c.Kind == CardKind.Spell && c.Id != "studien-der-meister", minimum, maximum, "prompt.returnSpellFromGraveyard");
         }
 
         private static IEnumerator<object> Reordering(SpellCast cast)

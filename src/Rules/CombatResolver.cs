@@ -89,7 +89,7 @@ namespace Averrunes.Engine.Rules
             // Trample split is chosen here (at deal time) but the damage is queued and applied
             // after the snapshot loop so a dying blocker does not clamp the player damage in the
             // same snapshot.
-            var dealtToBlockers =
+            var dealtToCreatures =
                 new List<(CreatureInstance target, int amount, CreatureInstance source)>();
 
             foreach (CombatPair pair in pairs)
@@ -107,7 +107,7 @@ namespace Averrunes.Engine.Rules
                 if (liveAttacker && liveBlocker && !attackerDidFirstStrike)
                 {
                     (int assigned, int toDefender) = CombatRules.SplitTrampleDamage(state, pair.Attacker, pair.Blocker);
-                    dealtToBlockers.Add((pair.Blocker, assigned, pair.Attacker));
+                    dealtToCreatures.Add((pair.Blocker, assigned, pair.Attacker));
                     if (toDefender > 0)
                     {
                         playerDirect += toDefender;
@@ -118,7 +118,7 @@ namespace Averrunes.Engine.Rules
                 if (liveBlocker && liveAttacker && !blockerDidFirstStrike)
                 {
                     CreatureStats power = StatsCalculator.Compute(state, pair.Blocker);
-                    dealtToBlockers.Add((pair.Attacker, power.Attack, pair.Blocker));
+                    dealtToCreatures.Add((pair.Attacker, power.Attack, pair.Blocker));
                 }
             }
 
@@ -139,7 +139,7 @@ namespace Averrunes.Engine.Rules
 
             // Damage is queued and applied only after all splits are chosen, and no deaths are
             // checked here. This makes regular damage simultaneous for every pair.
-            foreach ((CreatureInstance target, int amount, CreatureInstance source) in dealtToBlockers)
+            foreach ((CreatureInstance target, int amount, CreatureInstance source) in dealtToCreatures)
             {
                 GameOps.AddDamageWithoutDeathCheck(state, target, amount, source.CardId, source.InstanceId);
             }
