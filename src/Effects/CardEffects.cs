@@ -1,6 +1,5 @@
-// CardEffectHandler — the single implementation of the Rules Module (ADR-0007): casting a spell and
-// resolving card triggers. Modeled as coroutines (ADR-0009): the engine drives them and feeds back
-// decisions.
+// CardEffects — the single implementation of the Rules Module: casting a spell and resolving card
+// triggers. Modeled as coroutines: the engine drives them and feeds back decisions.
 using System.Collections.Generic;
 using Averrunes.Cards;
 using Averrunes.Engine.Actions;
@@ -136,7 +135,7 @@ public sealed class CardEffects : ICardEffects
         }
     }
 
-    // BENCH-STATUS-RUNTIME-09: "Choose an entity in the middle. Destroy the entity without effect."
+    // "Choose an entity in the middle. Destroy the entity without effect."
     private static IEnumerator<object> GoatEatsAShard(EffectContext ctx)
     {
         var options = new List<int>();

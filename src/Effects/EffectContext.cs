@@ -1,6 +1,6 @@
 // Runtime helpers an effect coroutine uses to read the game and request decisions — so card effects
 // stay declarative ("draw 2", "choose a target") and the engine owns how they're asked for and
-// applied. Card text lives in data (ADR-0008); the prose lives in i18n (ADR-0015).
+// applied. Card text lives in data; the prose lives in i18n.
 using System.Collections.Generic;
 using System.Linq;
 using Averrunes.Engine.Actions;
@@ -42,7 +42,7 @@ public sealed class EffectContext
         Controller.CreatureRow.Select(c => c.InstanceId).ToList();
 
     /// <summary>Instance ids of the opponent's creatures a reach-out verb may currently touch
-    /// (tick/tock rule 2.3.o) — aegis-protected creatures are resistant to the spells of their
+    /// — aegis-protected creatures are resistant to the spells of their
     /// controller's opponent, and so offer no target at all.</summary>
     public IReadOnlyList<int> TargetableEnemyCreatures() =>
         Enemy.CreatureRow.Where(c => !StatsCalculator.IsProtectedFromOpponentSpells(State, c))
@@ -88,7 +88,7 @@ public sealed class EffectContext
         }
     }
 
-    // ---- lifetimes (per tick/tock rapport 3.6) -------------------------------------------------
+    // ---- lifetimes -----------------------------------------------------------------------------
 
     /// <summary>Id-only lifetime: ends at the start of the next round ("...for the round").</summary>
     public Lifetime UntilEndOfRound => Lifetime.EndOfRound;
@@ -96,7 +96,7 @@ public sealed class EffectContext
     /// next turn"). See <see cref="Lifetime"/>'s <c>StartOfNextTurnOf</c> caveat.</summary>
     public Lifetime UntilMyNextTurn => Lifetime.StartOfNextTurnOf(ControllerIndex);
 
-    /// <summary>Records a card-effect event for the log / public-view filter (ADR-0011).</summary>
+    /// <summary>Records a card-effect event for the log / public-view filter.</summary>
     public void Emit(GameEventKind kind, int playerIndex = -1, int instanceId = 0, int amount = 0) =>
         State.Emit(kind, playerIndex, instanceId, amount, SourceCardId);
 

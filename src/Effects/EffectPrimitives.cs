@@ -8,7 +8,7 @@ using Averrunes.Engine.State;
 namespace Averrunes.Engine.Effects;
 
 /// <summary>Reusable building blocks the card effects are composed from: keyword/stat grants, <em>Bereit</em>, <em>Getappt</em>,
-/// ziehen, abwerfen, zurueck auf die Hand, aus der Totenbeschwoerung holen, anschauen. The coroutines yield their decisions
+/// ziehen, abwerfen, zurueck auf die Hand, aus dem Friedhof holen, anschauen. The coroutines yield their decisions
 /// so a human can answer them.</summary>
 public static class EffectPrimitives
 {
@@ -260,7 +260,7 @@ public static class EffectPrimitives
         }
     }
 
-    /// <summary>Searches the owner's deck for a Schersherben (Arkanum), puts it into the hand, then shuffles.</summary>
+    /// <summary>Searches the owner's deck for a Splitter (Arkanum), puts it into the hand, then shuffles.</summary>
     public static IEnumerator<object> SearchDeckForShard(EffectContext ctx)
     {
         var player = ctx.Controller;

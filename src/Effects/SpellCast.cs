@@ -78,7 +78,7 @@ public sealed class SpellCast
         }
     }
 
-    /// <summary>Puts the card into the caster's Totenbeschwörung.</summary>
+    /// <summary>Puts the card into the caster's Friedhof.</summary>
     public void ToGraveyard() => Caster.Graveyard.Add(Card);
 
     /// <summary>Your own creature to target.</summary>

@@ -70,10 +70,10 @@ namespace Averrunes.Engine.State
         /// <summary>True while the Creature cannot yet attack or tap for its ability.</summary>
         public bool HasSummoningSickness { get; internal set; }
 
-        /// <summary>Demon Hound: does not untap in its controller's next untap.</summary>
+        /// <summary>Fallstrick: does not untap in its controller's next untap.</summary>
         public bool SkipsNextUntap { get; internal set; }
 
-        /// <summary>Corrupted Alien: cannot attack in its controller's next turn.</summary>
+        /// <summary>Lähmender Eid: cannot attack in its controller's next turn.</summary>
         public bool CannotAttackNextControllerTurn { get; internal set; }
 
         /// <summary>Second Wind was selected for this Creature this turn.</summary>
@@ -143,10 +143,7 @@ namespace Averrunes.Engine.State
 
         public Rune Rune => Definition.Rune;
 
-        /// <summary>
-        /// Modifiers are never removed here. The list only grows through the factories below, and
-        /// Lifetime decides how long each entry counts.
-        /// </summary>
+        /// <summary>True once the rune was nourished in the current nourish phase.</summary>
         public bool NourishedThisPhase { get; internal set; }
 
         public int ExtraNourishCost { get; internal set; }
