@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Averrunes.Cards;
 using Averrunes.Engine.Effects;
@@ -75,7 +76,7 @@ public static partial class ActionValidator
         PlayerState player = state.Player(decision.PlayerIndex);
         // Attacker ids that no longer resolve to a creature are dropped silently rather than
         // rejected, so blocks are checked only against the attackers still on the field.
-        System.Collections.Generic.List<CreatureInstance> attackers = decision.AttackerIds
+        List<CreatureInstance> attackers = decision.AttackerIds
             .Select(id => state.FindCreature(id))
             .Where(c => c != null)
             .Select(c => c!)

@@ -55,7 +55,7 @@ public sealed class EinfacheKi : IKiSpieler
     {
         var ich = entscheidung.PlayerIndex;
         // Runes are tried in enum order, so the lowest-numbered rune that validates is fed first.
-        foreach (var rune in entscheidung.UndecidedRunes.OrderBy(rune => (int)rune))
+        foreach (var rune in entscheidung.UndecidedRunes.OrderBy(rune => rune))
         {
             var versuch = new NourishAction(ich, rune, true);
             if (ActionValidator.Validate(state, effects, entscheidung, versuch) == null)
@@ -65,7 +65,7 @@ public sealed class EinfacheKi : IKiSpieler
         }
         // This is reached only when no rune can be fed with true. First() throws if UndecidedRunes
         // is empty.
-        var runeOhneNahrung = entscheidung.UndecidedRunes.OrderBy(rune => (int)rune).First();
+        var runeOhneNahrung = entscheidung.UndecidedRunes.OrderBy(rune => rune).First();
         return new NourishAction(ich, runeOhneNahrung, false);
     }
 

@@ -59,8 +59,7 @@ namespace Averrunes.Engine.Rules
                 {
                     // A blocker striking first deals its full attack to the attacker. There is no
                     // trample split on this side.
-                    CreatureStats a = StatsCalculator.Compute(state, pair.Blocker);
-                    GameOps.DealDamageToCreature(state, pair.Attacker, a.Attack, pair.Blocker.CardId);
+                    GameOps.DealDamageToCreature(state, pair.Attacker, StatsCalculator.Compute(state, pair.Blocker).Attack, pair.Blocker.CardId);
                 }
             }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Averrunes.Engine.State;
 using Averrunes.Engine.Actions;
 
@@ -81,8 +82,7 @@ namespace Averrunes.Engine.Rules
             var blockedAttackers = new HashSet<int>();
             foreach (BlockAssignment assignment in assignments)
             {
-                CreatureInstance? attacker = System.Linq.Enumerable.FirstOrDefault(attackers,
-                    a => a.InstanceId == assignment.AttackerId);
+                CreatureInstance? attacker = attackers.FirstOrDefault(a => a.InstanceId == assignment.AttackerId);
                 if (attacker is null)
                 {
                     return "error.block.notAnAttacker";
